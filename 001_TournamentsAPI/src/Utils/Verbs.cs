@@ -1,0 +1,13 @@
+namespace Tournaments.API.Utils
+{
+    /// <summary>
+    /// Names must match HTTP method names, since ToString() sets the request method.
+    /// </summary>
+    public enum Verbs
+    {
+        GET,
+        POST,
+        PUT,
+        DELETE
+    }
+}
