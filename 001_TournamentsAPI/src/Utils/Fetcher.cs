@@ -19,9 +19,8 @@ namespace Tournaments.API.Utils
 
         public static string Get(string url, string data, NameValueCollection headers)
         {
-            // The string overloads serialize the string itself, so the body sent is a JSON string
-            // literal, not the raw text.
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.GET, headers);
+            // The string overloads take JSON text and pass it on as it is.
+            return RequestInternal(url, data, Verbs.GET, headers);
         }
 
         public static JObject Get(string url, JObject data, NameValueCollection headers)
@@ -33,7 +32,7 @@ namespace Tournaments.API.Utils
 
         public static string Post(string url, string data, NameValueCollection headers)
         {
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.POST, headers);
+            return RequestInternal(url, data, Verbs.POST, headers);
         }
 
         public static JObject Post(string url, JObject data, NameValueCollection headers)
@@ -43,7 +42,7 @@ namespace Tournaments.API.Utils
 
         public static string Put(string url, string data, NameValueCollection headers)
         {
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.PUT, headers);
+            return RequestInternal(url, data, Verbs.PUT, headers);
         }
 
         public static JObject Put(string url, JObject data, NameValueCollection headers)
@@ -53,7 +52,7 @@ namespace Tournaments.API.Utils
 
         public static string Delete(string url, string data, NameValueCollection headers)
         {
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.DELETE, headers);
+            return RequestInternal(url, data, Verbs.DELETE, headers);
         }
 
         public static JObject Delete(string url, JObject data, NameValueCollection headers)
@@ -67,8 +66,7 @@ namespace Tournaments.API.Utils
             // on but is not written for GET.
             if (verb == Verbs.GET)
             {
-                // This cast needs data to be a JSON object; a string from the string overloads
-                // fails the cast.
+                // This cast needs data to be a JSON object.
                 var parameters = (JObject)JsonConvert.DeserializeObject(data);
                 // An empty object adds no "?" and leaves the url unchanged.
                 if (parameters.Count > 0) url = string.Format("{0}?", url);

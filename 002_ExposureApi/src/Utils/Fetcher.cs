@@ -30,24 +30,23 @@ namespace Exposure.Api.Utils
 
         public static string Get(string url, string data, NameValueCollection headers)
         {
-            // The string is serialized again, so the payload becomes a JSON string literal rather
-            // than an object.
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.GET, headers);
+            // The string is JSON text already, so it is passed on as it is.
+            return RequestInternal(url, data, Verbs.GET, headers);
         }
 
         public static string Post(string url, string data, NameValueCollection headers)
         {
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.POST, headers);
+            return RequestInternal(url, data, Verbs.POST, headers);
         }
 
         public static string Put(string url, string data, NameValueCollection headers)
         {
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.PUT, headers);
+            return RequestInternal(url, data, Verbs.PUT, headers);
         }
 
         public static string Delete(string url, string data, NameValueCollection headers)
         {
-            return RequestInternal(url, JsonConvert.SerializeObject(data), Verbs.DELETE, headers);
+            return RequestInternal(url, data, Verbs.DELETE, headers);
         }
 
         #endregion
