@@ -87,7 +87,7 @@ namespace Tests
             var get = JObject.Parse(Fetcher.Get(Servers.Url + "/fetch", "{\"a\":1,\"ids\":[1,2]}", headers));
             Assert.Equal("1", (string)get["Query"]["a"]);
             Assert.Equal("1,2", (string)get["Query"]["ids"]);
-            var post = Fetcher.Post(Servers.Url + "/fetch", Body, headers);
+            var post = JObject.Parse(Fetcher.Post(Servers.Url + "/fetch", Body.ToString(), headers));
             Assert.Equal("POST", (string)post["Method"]);
             Assert.True(JToken.DeepEquals(Body, post["Body"]));
             Assert.Equal(401, (int)post["Errors"][0]["Code"]);
