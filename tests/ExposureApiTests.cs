@@ -1,6 +1,8 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Reflection;
+using Exposure.Api.Configuration;
 using Exposure.Api.Models;
 using Exposure.Api.Utils;
 using Xunit;
@@ -32,6 +34,18 @@ namespace Tests
             Assert.Equal("/api/v1/events", (string)reply["Path"]);
             Assert.Equal("A & B", (string)reply["Query"]["Name"]);
             Assert.Equal("1,2", (string)reply["Query"]["Ids"]);
+
+            // A config file with no section leaves the built-in address in place.
+            var instance = typeof(ExposureConfigurationSection).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
+            instance.SetValue(null, new ExposureConfigurationSection());
+            try
+            {
+                Assert.Equal(Config.ApiUrl, new ExposureApi().Url);
+            }
+            finally
+            {
+                instance.SetValue(null, null);
+            }
         }
 
         [Fact]

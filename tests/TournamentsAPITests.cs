@@ -1,6 +1,8 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Reflection;
+using Tournaments.API.Configuration;
 using Tournaments.API.Models;
 using Tournaments.API.Utils;
 using Xunit;
@@ -32,6 +34,18 @@ namespace Tests
             Assert.Equal("/api/v1/events", (string)reply["Path"]);
             Assert.Equal("A & B", (string)reply["Query"]["Name"]);
             Assert.Equal("1,2", (string)reply["Query"]["Ids"]);
+
+            // A config file with no section leaves the built-in address in place.
+            var instance = typeof(TournamentsConfigurationSection).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
+            instance.SetValue(null, new TournamentsConfigurationSection());
+            try
+            {
+                Assert.Equal(Config.ApiUrl, new TournamentsAPI().Url);
+            }
+            finally
+            {
+                instance.SetValue(null, null);
+            }
         }
 
         [Fact]

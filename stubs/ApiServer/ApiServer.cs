@@ -106,7 +106,7 @@ namespace Stubs
         /// </summary>
         private string Authentication(string verb, string timestamp, string path)
         {
-            var message = string.Join("&", _apiKey, verb, timestamp, path).ToUpper();
+            var message = string.Join("&", _apiKey, verb, timestamp, path).ToUpperInvariant();
             using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(_secretKey)))
             {
                 return _apiKey + "." + Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(message)));

@@ -46,7 +46,7 @@ namespace Tournaments.API.Models
             Url = Config.ApiUrl;
 
             var configuration = TournamentsConfigurationSection.Instance;
-            if (configuration != null && configuration.Api != null)
+            if (configuration != null && configuration.Api != null && configuration.Api.ElementInformation.IsPresent)
             {
                 SecretKey = configuration.Api.SecretKey;
                 ApiKey = configuration.Api.ApiKey;
@@ -201,22 +201,22 @@ namespace Tournaments.API.Models
             string signature;
             using (var hash = new HMACSHA256(keyBytes))
             {
-                // The message is uppercased before hashing, so the server must sign the same
-                // uppercased text.
-                var computedHash = hash.ComputeHash(Encoding.UTF8.GetBytes(message.ToUpper()));
+                // The message is uppercased with the invariant culture before hashing, so the server
+                // must sign the same uppercased text.
+                var computedHash = hash.ComputeHash(Encoding.UTF8.GetBytes(message.ToUpperInvariant()));
                 signature = Convert.ToBase64String(computedHash);
             }
             return signature;
         }
 
         /// <summary>
-        /// Converts a url to a secure url by inserting s after http
+        /// Converts a url to a secure url by inserting s after http, unless it is already secure
         /// </summary>
         /// <param name="url">Unsecure url</param>
         /// <returns>Secure version of url by inserting the character s after http</returns>
         public string SecureUrl(string url)
         {
-            return url.Insert(4, "s");
+            return url.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ? url : url.Insert(4, "s");
         }
 
         #endregion

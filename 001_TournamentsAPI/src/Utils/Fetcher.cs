@@ -79,9 +79,9 @@ namespace Tournaments.API.Utils
                     }
                     else //if is an array
                     {
-                        // Array items are joined with commas and are not URL encoded, e.g. ids
+                        // Array items are URL encoded one by one and joined with commas, e.g. ids
                         // [1,2] become "ids=1,2".
-                        url += parameter.Key + "=" + string.Join(",", parameter.Value) + "&";
+                        url += parameter.Key + "=" + string.Join(",", parameter.Value.Select(item => HttpUtility.UrlEncode(item.ToString()))) + "&";
                     }
                 }
             }
@@ -125,8 +125,8 @@ namespace Tournaments.API.Utils
                     // character count.
                     req.ContentLength = byteArray.Length;
                     req.ContentType = "application/json";
-                    req.GetRequestStream()
-                        .Write(byteArray, 0, byteArray.Length);
+                    using (var stream = req.GetRequestStream())
+                        stream.Write(byteArray, 0, byteArray.Length);
                 }
 
                 using (var response = req.GetResponse() as HttpWebResponse)

@@ -15,9 +15,9 @@ namespace Tournaments.API.Utils
         /// <param name="exception"></param>
         public static void Send(string url, string request, string response, Exception exception)
         {
-            // Mail is sent only when a sender address is configured; with no NoReplyEmail this
-            // method does nothing.
-            if (!string.IsNullOrEmpty(Config.Email.NoReplyEmail))
+            // Mail is sent only when a sender and a recipient address are configured; with no
+            // NoReplyEmail or DefaultEmail this method does nothing.
+            if (!string.IsNullOrEmpty(Config.Email.NoReplyEmail) && !string.IsNullOrEmpty(Config.Email.DefaultEmail))
             {
                 var email = new MailMessage(Config.Email.NoReplyEmail, Config.Email.DefaultEmail)
                 {
@@ -46,6 +46,11 @@ namespace Tournaments.API.Utils
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    smtp.Dispose();
+                    email.Dispose();
                 }
             }
         }

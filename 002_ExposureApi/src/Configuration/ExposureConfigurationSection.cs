@@ -22,8 +22,8 @@ namespace Exposure.Api.Configuration
                 // the section.
                 if(_instance == null)
                 {
-                    // With no "Exposure" section an empty section is cached, whose Api may then be
-                    // null.
+                    // With no "Exposure" section an empty section is cached, whose Api element is
+                    // then not present.
                     _instance = ConfigurationManager.GetSection("Exposure") as ExposureConfigurationSection ?? new ExposureConfigurationSection();
                 }
 

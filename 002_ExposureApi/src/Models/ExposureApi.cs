@@ -30,7 +30,7 @@ namespace Exposure.Api.Models
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
             var config = ExposureConfigurationSection.Instance;
-            if(config != null && config.Api != null)
+            if(config != null && config.Api != null && config.Api.ElementInformation.IsPresent)
             {
                 SecretKey = config.Api.SecretKey;
                 ApiKey = config.Api.ApiKey;
@@ -167,9 +167,9 @@ namespace Exposure.Api.Models
             string hashString;
             using (var hmac = new HMACSHA256(key))
             {
-                // The message is upper-cased before hashing, so the server has to hash the same
-                // upper-cased text.
-                var hash = hmac.ComputeHash(Encoding.UTF8.GetBytes(message.ToUpper()));
+                // The message is upper-cased with the invariant culture before hashing, so the server
+                // has to hash the same upper-cased text.
+                var hash = hmac.ComputeHash(Encoding.UTF8.GetBytes(message.ToUpperInvariant()));
                 hashString = Convert.ToBase64String(hash);
             }
 
@@ -178,7 +178,7 @@ namespace Exposure.Api.Models
 
         public string SecureUrl(string url)
         {
-            return url.Insert(4, "s");
+            return url.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ? url : url.Insert(4, "s");
         }
 
         /// <param name="responseData">Response from an API request.</param>

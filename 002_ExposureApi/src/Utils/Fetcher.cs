@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Web;
@@ -100,8 +101,8 @@ namespace Exposure.Api.Utils
                     }
                     else
                     {
-                        // Join shouldn't have problems with data such as "IncludeIds, 'hi'" since it's from a JSON array
-                        url += item.Key + "=" + string.Join(",", item.Value) + "&";
+                        // Each element is URL-encoded on its own, then the elements are joined with commas
+                        url += item.Key + "=" + string.Join(",", item.Value.Select(element => HttpUtility.UrlEncode(element.ToString()))) + "&";
                     }
                 }
             }
@@ -137,8 +138,10 @@ namespace Exposure.Api.Utils
                     // bytes, not characters.
                     req.ContentLength = encodedData.Length;
                     req.ContentType = "application/json";
-                    var post = req.GetRequestStream();
-                    post.Write(encodedData, 0, encodedData.Length);
+                    using (var post = req.GetRequestStream())
+                    {
+                        post.Write(encodedData, 0, encodedData.Length);
+                    }
                 }
 
                 using (var response = req.GetResponse() as HttpWebResponse)

@@ -7,14 +7,14 @@ namespace Exposure.Api.Utils
     public class Mailer
     {
         /// <summary>
-        /// Sends only when a no-reply sender is configured; any SMTP failure is swallowed so
-        /// reporting an error never throws into the caller.
+        /// Sends only when a no-reply sender and a default recipient are configured; any SMTP
+        /// failure is swallowed so reporting an error never throws into the caller.
         /// </summary>
         public static void Send(string url, string request, string response, Exception exception)
         {
             var fromSite = Config.Email.NoReplyEmail;
             var toSite = Config.Email.DefaultEmail;
-            if (!string.IsNullOrEmpty(fromSite))
+            if (!string.IsNullOrEmpty(fromSite) && !string.IsNullOrEmpty(toSite))
             {
                 var message = new MailMessage(fromSite, toSite)
                 {
@@ -28,7 +28,7 @@ namespace Exposure.Api.Utils
                 mailbody.AppendLine("<strong>Exception: </strong>" + exception.Message + "<br /><br />");
                 // Uses the inner exception's stack trace when there is one, otherwise the outer
                 // one.
-                mailbody.AppendLine(exception.InnerException != null ? exception.InnerException.StackTrace : exception.StackTrace + "<br /><br />");
+                mailbody.AppendLine((exception.InnerException != null ? exception.InnerException.StackTrace : exception.StackTrace) + "<br /><br />");
                 mailbody.AppendLine(exception.Source + "<br />");
 
                 message.Body = mailbody.ToString();
@@ -43,6 +43,11 @@ namespace Exposure.Api.Utils
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    client.Dispose();
+                    message.Dispose();
                 }
             }
         }
