@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Reflection;
 using Exposure.Api.Configuration;
 using Exposure.Api.Models;
 using Exposure.Api.Utils;
@@ -36,16 +35,7 @@ namespace Tests
             Assert.Equal("1,2", (string)reply["Query"]["Ids"]);
 
             // A config file with no section leaves the built-in address in place.
-            var instance = typeof(ExposureConfigurationSection).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
-            instance.SetValue(null, new ExposureConfigurationSection());
-            try
-            {
-                Assert.Equal(Config.ApiUrl, new ExposureApi().Url);
-            }
-            finally
-            {
-                instance.SetValue(null, null);
-            }
+            Assert.Equal(Config.ApiUrl, Servers.WithoutSection(typeof(ExposureConfigurationSection), () => new ExposureApi().Url));
         }
 
         [Fact]

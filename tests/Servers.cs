@@ -50,6 +50,24 @@ namespace Tests
         }
 
         /// <summary>
+        /// What read runs to while the config section class caches the empty section that a
+        /// config file with no such section gives
+        /// </summary>
+        public static T WithoutSection<T>(Type section, Func<T> read)
+        {
+            var instance = section.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
+            instance.SetValue(null, Activator.CreateInstance(section));
+            try
+            {
+                return read();
+            }
+            finally
+            {
+                instance.SetValue(null, null);
+            }
+        }
+
+        /// <summary>
         /// Whether a mail with this subject that names this url has arrived
         /// </summary>
         public bool Mailed(string subject, string url)

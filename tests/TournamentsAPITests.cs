@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Reflection;
 using Tournaments.API.Configuration;
 using Tournaments.API.Models;
 using Tournaments.API.Utils;
@@ -36,16 +35,7 @@ namespace Tests
             Assert.Equal("1,2", (string)reply["Query"]["Ids"]);
 
             // A config file with no section leaves the built-in address in place.
-            var instance = typeof(TournamentsConfigurationSection).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic);
-            instance.SetValue(null, new TournamentsConfigurationSection());
-            try
-            {
-                Assert.Equal(Config.ApiUrl, new TournamentsAPI().Url);
-            }
-            finally
-            {
-                instance.SetValue(null, null);
-            }
+            Assert.Equal(Config.ApiUrl, Servers.WithoutSection(typeof(TournamentsConfigurationSection), () => new TournamentsAPI().Url));
         }
 
         [Fact]
