@@ -124,9 +124,7 @@ namespace Exposure.Api.Models
         {
             // The timestamp is UTC in RFC 1123 form, e.g. "Sun, 06 Nov 1994 08:49:37 GMT", and is
             // sent so the server can rebuild the signed text.
-            var date = DateTime.Now;
-            date = date.ToUniversalTime();
-            var timestamp = date.ToString("r");
+            var timestamp = DateTime.Now.ToUniversalTime().ToString("r");
             // Signed text is key, verb, timestamp and path joined by "&"; the query string is left
             // out, so GET parameters are not signed.
             var rawData = string.Join("&", ApiKey, verb, timestamp, new Uri(url).LocalPath);

@@ -18,7 +18,7 @@ namespace Exposure.Api.Utils
             {
                 var message = new MailMessage(fromSite, toSite)
                 {
-                    Subject = string.Format("Exposure - API Error")
+                    Subject = "Exposure - API Error"
                 };
 
                 StringBuilder mailbody = new StringBuilder();

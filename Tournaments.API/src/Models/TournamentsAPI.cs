@@ -143,9 +143,7 @@ namespace Tournaments.API.Models
         {
             // The timestamp is UTC in RFC 1123 form ("r"), and the same string is both signed and
             // sent, so they must match.
-            DateTime time = DateTime.Now;
-            time = time.ToUniversalTime();
-            var timestamp = time.ToString("r");
+            var timestamp = DateTime.Now.ToUniversalTime().ToString("r");
             // Only the path is signed, so query parameters and the host are not covered by the
             // signature.
             var full_path = new Uri(url).LocalPath;
@@ -179,7 +177,7 @@ namespace Tournaments.API.Models
                     catch (Exception)
                     {
                         return JObject.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(
-                                new { Errors = new System.Collections.Generic.List<ApiError> { new ApiError(11, "API is currently unavailable") } }));
+                                new { Errors = new List<ApiError> { new ApiError(11, "API is currently unavailable") } }));
                     }
             }
         }
@@ -196,7 +194,7 @@ namespace Tournaments.API.Models
         /// <returns></returns>
         private string CreateSignature(string hashedPassword, string message)
         {
-            var keyBytes = System.Text.Encoding.UTF8.GetBytes(hashedPassword);
+            var keyBytes = Encoding.UTF8.GetBytes(hashedPassword);
 
             string signature;
             using (var hash = new HMACSHA256(keyBytes))
@@ -252,7 +250,7 @@ namespace Tournaments.API.Models
             {
                 // Errors is evaluated lazily; a missing Code or Message or a non-numeric Code
                 // throws only when enumerated.
-                errors = from q in ((IEnumerable<JToken>)responseData["Errors"]).AsEnumerable()
+                errors = from q in responseData["Errors"]
                          select new ApiError(Convert.ToInt32(q["Code"].ToString()), q["Message"].ToString());
                 return false;
             }
