@@ -158,9 +158,9 @@ namespace Exposure.Api.Models
             }
         }
 
-        private string CreateSignature(string hashedPassword, string message)
+        private string CreateSignature(string secretKey, string message)
         {
-            var key = Encoding.UTF8.GetBytes(hashedPassword);
+            var key = Encoding.UTF8.GetBytes(secretKey);
 
             string hashString;
             using (var hmac = new HMACSHA256(key))

@@ -189,12 +189,12 @@ namespace Tournaments.API.Models
         /// <summary>
         /// Create HMAC header for API request using base64 hashing
         /// </summary>
-        /// <param name="hashedPassword"></param>
+        /// <param name="secretKey"></param>
         /// <param name="message"></param>
         /// <returns></returns>
-        private string CreateSignature(string hashedPassword, string message)
+        private string CreateSignature(string secretKey, string message)
         {
-            var keyBytes = Encoding.UTF8.GetBytes(hashedPassword);
+            var keyBytes = Encoding.UTF8.GetBytes(secretKey);
 
             string signature;
             using (var hash = new HMACSHA256(keyBytes))

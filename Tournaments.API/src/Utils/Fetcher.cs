@@ -136,9 +136,9 @@ namespace Tournaments.API.Utils
                         // returned.
                         if (Config.Debug)
                         {
-                            var tmp = readStream.ReadToEnd();
-                            Debug.Write(tmp);
-                            return tmp;
+                            var debugResponse = readStream.ReadToEnd();
+                            Debug.Write(debugResponse);
+                            return debugResponse;
                         }
                         return readStream.ReadToEnd();
                     }
